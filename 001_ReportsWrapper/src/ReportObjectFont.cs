@@ -39,7 +39,7 @@ namespace ReportsWrapper
         }
 
         /// <summary>
-        /// strikeout is returned by Strikethrough; weight is stored but never read back.
+        /// strikeout is returned by Strikethrough; weight is returned by Weight.
         /// </summary>
         public void SetFont(float size, bool bold, short charset, bool italic, string name, bool strikeout, bool underline, short weight)
         {
@@ -69,11 +69,11 @@ namespace ReportsWrapper
         }
 
         /// <summary>
-        /// Always returns 0, whatever weight SetFont received.
+        /// Returns the weight that SetFont received.
         /// </summary>
         public short Weight()
         {
-            return 0;
+            return this.m_weight;
         }
     }
 }

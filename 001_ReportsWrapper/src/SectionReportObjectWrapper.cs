@@ -10,7 +10,6 @@ using System.Linq;
 
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.Export;
-using GrapeCity.ActiveReports.Interfaces;
 using GrapeCity.ActiveReports.Export.Word;
 using GrapeCity.ActiveReports.Export.Excel;
 using GrapeCity.ActiveReports.Export.Xml.Section;

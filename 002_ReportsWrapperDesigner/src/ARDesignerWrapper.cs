@@ -585,7 +585,7 @@ namespace ReportsWrapperDesigner
             {
                 // Only ActiveReports35 creates a report. Any other value leaves the current report
                 // and the wrapper unchanged.
-                case ActiveReportsTypes.ActiveReports35:
+                case ActiveReportsTypes.Section:
                     m_integration.m_Designer.NewReport(DesignerReportType.Section);
                     m_objectWrapper.Report = (SectionReport)m_integration.m_Designer.Report;
                     break;

@@ -12,7 +12,7 @@ namespace ReportsWrapperDesigner
     {
         private Designer m_Designer;
         private IReportDesignerListener m_listener = null;
-        public SectionReportMouseMode m_eNextShape = SectionReportMouseMode.MouseCreateNoShape;
+        public SectionReportMouseMode m_eNextShape = SectionReportMouseMode.Select;
 
         /// <summary>
         /// Static so a chart copied in one designer instance can be pasted into another; the cookie
@@ -83,20 +83,20 @@ namespace ReportsWrapperDesigner
             {
                 if (e.NewValue is Shape)
                 {
-                    if (m_eNextShape != SectionReportMouseMode.MouseCreateNoShape)
+                    if (m_eNextShape != SectionReportMouseMode.Select)
                     {
-                        if (m_eNextShape == SectionReportMouseMode.MouseCreateEllipse)
+                        if (m_eNextShape == SectionReportMouseMode.Ellipse)
                         {
                             ((Shape)e.NewValue).Style = ShapeType.Ellipse;
                         }
-                        else if (m_eNextShape == SectionReportMouseMode.MouseCreateRounded)
+                        else if (m_eNextShape == SectionReportMouseMode.RoundRect)
                         {
                             ((Shape)e.NewValue).Style = ShapeType.RoundRect;
                         }
                     }
                     // The pending style is used for one shape only; later shapes fall back to the
                     // default until a style is chosen again.
-                    m_eNextShape = SectionReportMouseMode.MouseCreateNoShape;
+                    m_eNextShape = SectionReportMouseMode.Select;
                 }
                 else if (e.NewValue is CustomControl)
                 {

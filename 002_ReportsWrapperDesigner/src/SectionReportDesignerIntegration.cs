@@ -13,14 +13,10 @@ using System.Reflection;
 using System.Drawing.Design;
 using GrapeCity.ActiveReports.Design;
 using GrapeCity.ActiveReports;
-using GrapeCity.Core.Design;
 using GrapeCity.ActiveReports.Design.Toolbox;
 using System.ComponentModel.Design;
-using GrapeCity.ActiveReports.Style;
-using GrapeCity.ActiveReports.Administration.Layout;
 using System.CodeDom;
 using GrapeCity.ActiveReports.Controls;
-using GrapeCity.ActiveReports.ChartControl;
 using System.Reflection.Emit;
 using System.ComponentModel.Design.Serialization;
 
@@ -149,12 +145,12 @@ namespace ReportsWrapperDesigner
         }
 
         /// <summary>
-        /// Switches the designer's drawing tool. Chart3 is ignored here because charts are inserted
+        /// Switches the designer's drawing tool. Chart is ignored here because charts are inserted
         /// through AddE3Chart.
         /// </summary>
         public void SetMode(SectionReportMouseMode mode)
         {
-            if (mode == SectionReportMouseMode.Chart3) return;
+            if (mode == SectionReportMouseMode.Chart) return;
 
             // Both lookup maps are filled together on first use. Calling
             // FillToolboxClassToMouseMode again would throw on the duplicate keys.
@@ -163,21 +159,21 @@ namespace ReportsWrapperDesigner
                 FillToolboxClassToMouseMode();
             }
 
-            // Barcode and BarcodeSource have no toolbox item of their own. They draw with the
+            // Ellipse and RoundRect have no toolbox item of their own. They draw with the
             // Shape tool, and m_eNextShape remembers which kind was asked for. GetCurrentMouseMode
             // reads it back.
-            if (mode == SectionReportMouseMode.Barcode || mode == SectionReportMouseMode.BarcodeSource || mode == SectionReportMouseMode.Rectangle)
+            if (mode == SectionReportMouseMode.Ellipse || mode == SectionReportMouseMode.RoundRect || mode == SectionReportMouseMode.Shape)
             {
                 m_evHandler.m_eNextShape = mode;
-                mode = SectionReportMouseMode.Rectangle;
+                mode = SectionReportMouseMode.Shape;
             }
             else
             {
-                m_evHandler.m_eNextShape = SectionReportMouseMode.None; ;
+                m_evHandler.m_eNextShape = SectionReportMouseMode.Select; ;
             }
 
-            // None releases the current tool instead of selecting one.
-            if (mode == SectionReportMouseMode.None)
+            // Select releases the current tool instead of selecting one.
+            if (mode == SectionReportMouseMode.Select)
             {
                 m_Designer.Toolbox.SelectedToolboxItemUsed();
             }
@@ -192,7 +188,7 @@ namespace ReportsWrapperDesigner
         /// <summary>
         /// Classifies only the first selected object. The checks run in order and the first type
         /// that matches wins, so the order matters if any of these types derive from one another.
-        /// Anything unmatched, including an empty selection, is Unknown.
+        /// Anything unmatched, including an empty selection, is None.
         /// </summary>
         public SectionReportControlTypes GetSelectedItemType()
         {
@@ -214,7 +210,7 @@ namespace ReportsWrapperDesigner
                 }
                 else if (selection[0] is GrapeCity.ActiveReports.SectionReportModel.TextBox)
                 {
-                    return SectionReportControlTypes.TextBox;
+                    return SectionReportControlTypes.Field;
                 }
                 else if (selection[0] is GrapeCity.ActiveReports.SectionReportModel.Barcode)
                 {
@@ -254,7 +250,7 @@ namespace ReportsWrapperDesigner
                 }
                 else if (selection[0] is GrapeCity.ActiveReports.SectionReportModel.CheckBox)
                 {
-                    return SectionReportControlTypes.CheckBox;
+                    return SectionReportControlTypes.Checkbox;
                 }
                 else if (selection[0] is SectionReport)
                 {
@@ -262,15 +258,15 @@ namespace ReportsWrapperDesigner
                 }
                 else if (selection[0] is GrapeCity.ActiveReports.SectionReportModel.PageBreak)
                 {
-                    return SectionReportControlTypes.PageBreak;
+                    return SectionReportControlTypes.Pagebreak;
                 }
                 else if (selection[0] is CustomControl && (selection[0] as CustomControl).Control is E3ChartWrapper)
                 {
-                    return SectionReportControlTypes.Chart3;
+                    return SectionReportControlTypes.Chart;
                 }
             }
 
-            return SectionReportControlTypes.Unknown;
+            return SectionReportControlTypes.None;
         }
 
         /// <summary>
@@ -405,7 +401,7 @@ namespace ReportsWrapperDesigner
                     propName = "";
                 }
             }
-            else if (propType == ReportsPropertyType.CornersRadius)
+            else if (propType == ReportsPropertyType.Radius)
             {
                 // This cast throws if the property holds a value that is not a CornersRadius. Only
                 // the Default radius is reported.
@@ -418,7 +414,7 @@ namespace ReportsWrapperDesigner
                 propValue = 0;
                 propName = propInfo.Name;
             }
-            else if (propType == ReportsPropertyType.Units)
+            else if (propType == ReportsPropertyType.Size)
             {
                 object propUnits = propInfo.GetValue(selObj);
 
@@ -543,7 +539,7 @@ namespace ReportsWrapperDesigner
             }
             else if (strProp.ToLower() == "roundingradius")
             {
-                return ReportsPropertyType.CornersRadius;
+                return ReportsPropertyType.Radius;
             }
             else if (strProp.ToLower() == "font")
             {
@@ -551,16 +547,16 @@ namespace ReportsWrapperDesigner
             }
             else if (strProp.ToLower() == "top" || strProp.ToLower() == "bottom" || strProp.ToLower() == "height" || strProp.ToLower() == "width" || strProp.ToLower() == "printwidth" || strProp.ToLower() == "left" || strProp.ToLower() == "right")
             {
-                return ReportsPropertyType.Units;
+                return ReportsPropertyType.Size;
             }
 
             return ReportsPropertyType.Simple;
         }
 
         /// <summary>
-        /// Builds a Color from an int or uint, replacing the top byte with alpha. Color.FromArgb
-        /// reads the bits as 0xAARRGGBB, so 0x00563412 with alpha 255 becomes A=0xFF, R=0x56,
-        /// G=0x34, B=0x12. Any other input type yields Color.Black.
+        /// Builds a Color from an int or uint laid out as ToABGR writes it, red in the low byte,
+        /// and gives it the alpha passed in: 0x00563412 with alpha 255 becomes A=0xFF, R=0x12,
+        /// G=0x34, B=0x56. Any other input type yields Color.Black.
         /// </summary>
         private Color ColorFromUInt(object vtProp, byte alpha)
         {
@@ -579,10 +575,7 @@ namespace ReportsWrapperDesigner
                 return Color.Black;
             }
 
-            uint three = alpha;
-            one |= (three << 24);
-
-            return Color.FromArgb((Int32)one);
+            return Color.FromArgb(alpha, (int)(one & 0xFF), (int)((one >> 8) & 0xFF), (int)((one >> 16) & 0xFF));
         }
 
         /// <summary>
@@ -644,7 +637,7 @@ namespace ReportsWrapperDesigner
                 SetSimpleObjectProp(objTarget, propInfo, theColor);
                 return true;
             }
-            else if (propType == ReportsPropertyType.CornersRadius)
+            else if (propType == ReportsPropertyType.Radius)
             {
                 if (vtProp is float)
                 {
@@ -696,7 +689,7 @@ namespace ReportsWrapperDesigner
                 SetSimpleObjectProp(objTarget, propInfo, reportFont, false);
                 return true;
             }
-            else if (propType == ReportsPropertyType.Units)
+            else if (propType == ReportsPropertyType.Size)
             {
                 // The value comes in centimetres and is stored in inches. For example 2.54 becomes
                 // 1.
@@ -849,7 +842,7 @@ namespace ReportsWrapperDesigner
         }
 
         /// <summary>
-        /// Reports the mode of the selected toolbox item. Returns None when no item is selected or
+        /// Reports the mode of the selected toolbox item. Returns Select when no item is selected or
         /// the item is not in the map.
         /// </summary>
         public SectionReportMouseMode GetCurrentMouseMode()
@@ -863,15 +856,15 @@ namespace ReportsWrapperDesigner
 
             if (toolboxItem != null)
             {
-                SectionReportMouseMode result = SectionReportMouseMode.None;
+                SectionReportMouseMode result = SectionReportMouseMode.Select;
 
                 if (m_dicToolboxClassToMouseMode.TryGetValue(toolboxItem.TypeName, out result))
                 {
-                    // The Shape tool is reported as Barcode or BarcodeSource when SetMode chose it
+                    // The Shape tool is reported as Ellipse or RoundRect when SetMode chose it
                     // on behalf of one of those modes.
-                    if (result == SectionReportMouseMode.Rectangle)
+                    if (result == SectionReportMouseMode.Shape)
                     {
-                        if (m_evHandler.m_eNextShape == SectionReportMouseMode.Barcode || m_evHandler.m_eNextShape == SectionReportMouseMode.BarcodeSource)
+                        if (m_evHandler.m_eNextShape == SectionReportMouseMode.Ellipse || m_evHandler.m_eNextShape == SectionReportMouseMode.RoundRect)
                         {
                             result = m_evHandler.m_eNextShape;
                         }
@@ -880,30 +873,30 @@ namespace ReportsWrapperDesigner
                     return result;
                 }
 
-                return SectionReportMouseMode.None;
+                return SectionReportMouseMode.Select;
             }
             
-            return SectionReportMouseMode.None;
+            return SectionReportMouseMode.Select;
         }
 
         /// <summary>
-        /// Any tab other than Script or Preview is reported as Design.
+        /// Any tab other than Script or Preview is reported as Editor.
         /// </summary>
         public SectionReportTabs GetCurrentTab()
         {
             switch (m_Designer.ActiveTab)
             {
-                case DesignerTab.Report:
-                    return SectionReportTabs.Design;
+                case DesignerTab.Layout:
+                    return SectionReportTabs.Editor;
 
                 case DesignerTab.Script:
-                    return SectionReportTabs.Code;
+                    return SectionReportTabs.Script;
 
                 case DesignerTab.Preview:
                     return SectionReportTabs.Preview;
             }
 
-            return SectionReportTabs.Design;
+            return SectionReportTabs.Editor;
         }
 
         public void SetSelectedObjectFont(string strProp, IARFont pFont)
@@ -912,8 +905,8 @@ namespace ReportsWrapperDesigner
         }
 
         /// <summary>
-        /// Clipboard and find actions are queried on any tab, all other actions only on the Report
-        /// tab. Otherwise both flags stay false.
+        /// Clipboard actions and select-all are queried on any tab, all other actions only on the
+        /// layout tab. Otherwise both flags stay false.
         /// </summary>
         public void QueryEditorAction(SectionReportDesignerAction action, out bool bEnabled, out bool bChecked)
         {
@@ -921,11 +914,11 @@ namespace ReportsWrapperDesigner
             bChecked = false;
             bool isCorrectTab = false;
 
-            if (action == SectionReportDesignerAction.Cut || action == SectionReportDesignerAction.Copy || action == SectionReportDesignerAction.Paste || action == SectionReportDesignerAction.SelectAll || action == SectionReportDesignerAction.Find || action == SectionReportDesignerAction.MatchCase || action == SectionReportDesignerAction.Replace)
+            if (action == SectionReportDesignerAction.EditCut || action == SectionReportDesignerAction.EditCopy || action == SectionReportDesignerAction.EditPaste || action == SectionReportDesignerAction.EditSelectAll)
             {
                 isCorrectTab = true;
             }
-            else if (m_Designer.ActiveTab == DesignerTab.Report)
+            else if (m_Designer.ActiveTab == DesignerTab.Layout)
             {
                 isCorrectTab = true;
             }
@@ -944,9 +937,9 @@ namespace ReportsWrapperDesigner
         {
             DesignerAction designerAction = (DesignerAction)Enum.ToObject(typeof(DesignerAction), action);
 
-            // The chart's name is handed over before the cut runs, while the control is still
-            // selected.
-            if (designerAction == DesignerAction.Cut && m_Designer.Selection.Count > 0)
+            // The chart's name is handed over before the cut or copy runs, while the control is
+            // still selected.
+            if ((designerAction == DesignerAction.EditCut || designerAction == DesignerAction.EditCopy) && m_Designer.Selection.Count > 0)
             {
                 Selection selection = m_Designer.Selection;
 
@@ -1100,11 +1093,11 @@ namespace ReportsWrapperDesigner
 
                     switch (currentTab)
                     {
-                        case SectionReportTabs.Design:
+                        case SectionReportTabs.Editor:
                             tabText = "Designer";
                             break;
 
-                        case SectionReportTabs.Code:
+                        case SectionReportTabs.Script:
                             tabText = "Script";
                             break;
 
@@ -1133,25 +1126,25 @@ namespace ReportsWrapperDesigner
         /// </summary>
         private void FillToolboxClassToMouseMode()
         {
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.TextBox", SectionReportMouseMode.Text);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.TextBox", SectionReportMouseMode.Field);
             m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Line", SectionReportMouseMode.Line);
             m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Label", SectionReportMouseMode.Label);
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.PageBreak", SectionReportMouseMode.PageBreak);
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Shape", SectionReportMouseMode.Rectangle);
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Barcode", SectionReportMouseMode.BarcodeControl);
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.CheckBox", SectionReportMouseMode.CheckBox);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.PageBreak", SectionReportMouseMode.Pagebreak);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Shape", SectionReportMouseMode.Shape);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Barcode", SectionReportMouseMode.Barcode);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.CheckBox", SectionReportMouseMode.Checkbox);
             m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.Picture", SectionReportMouseMode.Picture);
-            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.ChartControl", SectionReportMouseMode.Chart3);
+            m_dicToolboxClassToMouseMode.Add("GrapeCity.ActiveReports.SectionReportModel.ChartControl", SectionReportMouseMode.Chart);
 
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Text, "GrapeCity.ActiveReports.SectionReportModel.TextBox");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Field, "GrapeCity.ActiveReports.SectionReportModel.TextBox");
             m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Line, "GrapeCity.ActiveReports.SectionReportModel.Line");
             m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Label, "GrapeCity.ActiveReports.SectionReportModel.Label");
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.PageBreak, "GrapeCity.ActiveReports.SectionReportModel.PageBreak");
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Rectangle, "GrapeCity.ActiveReports.SectionReportModel.Shape");
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.BarcodeControl, "GrapeCity.ActiveReports.SectionReportModel.Barcode");
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.CheckBox, "GrapeCity.ActiveReports.SectionReportModel.CheckBox");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Pagebreak, "GrapeCity.ActiveReports.SectionReportModel.PageBreak");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Shape, "GrapeCity.ActiveReports.SectionReportModel.Shape");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Barcode, "GrapeCity.ActiveReports.SectionReportModel.Barcode");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Checkbox, "GrapeCity.ActiveReports.SectionReportModel.CheckBox");
             m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Picture, "GrapeCity.ActiveReports.SectionReportModel.Picture");
-            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Chart3, "GrapeCity.ActiveReports.SectionReportModel.ChartControl");
+            m_dicMouseModeToToolboxClass.Add(SectionReportMouseMode.Chart, "GrapeCity.ActiveReports.SectionReportModel.ChartControl");
         }
 
         #endregion
