@@ -583,7 +583,7 @@ namespace ReportsWrapperDesigner
         {
             switch (types)
             {
-                // Only ActiveReports35 creates a report. Any other value leaves the current report
+                // Only Section creates a report. Any other value leaves the current report
                 // and the wrapper unchanged.
                 case ActiveReportsTypes.Section:
                     m_integration.m_Designer.NewReport(DesignerReportType.Section);
