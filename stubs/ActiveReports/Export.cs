@@ -69,7 +69,7 @@ namespace GrapeCity.ActiveReports.Export.Xml.Section
 namespace GrapeCity.ActiveReports.Export.Pdf.Section
 {
     [Flags]
-    public enum PdfPermissions { None = 0, AllowPrint = 4, AllowModifyContents = 8, AllowCopy = 16, AllowModifyAnnotations = 32 }
+    public enum PdfPermissions { None = 0 }
 
     /// <summary>Held, not applied.</summary>
     public class PdfSecurity
@@ -169,7 +169,7 @@ namespace GrapeCity.ActiveReports.Export.Html.Section
 
 namespace GrapeCity.ActiveReports.Export.Excel.Section
 {
-    public enum FileFormat { Xls97, Xlsx }
+    public enum FileFormat { Xlsx }
 
     /// <summary>Held, not applied.</summary>
     public class XlsSecurity
