@@ -101,6 +101,7 @@ namespace ReportsExample
             tools.Items.Add("Editor", null, (sender, e) => Try(designer.SwitchToEditor));
             tools.Items.Add("Script", null, (sender, e) => Try(designer.SwitchToScript));
             tools.Items.Add("Preview", null, (sender, e) => Try(designer.SwitchToPreview));
+            tools.Items.Add("Page setup", null, (sender, e) => Try(designer.PageSetup));
             tools.Items.Add("Add chart", null, (sender, e) => Try(() => designer.AddE3Chart(new object(), listener.NewChartName())));
 
             var form = new Form { Text = "Designer", Size = new Size(1000, 700) };

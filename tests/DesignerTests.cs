@@ -240,7 +240,38 @@ namespace ReportsWrapper.Tests
             Assert.Equal("Caption", Detail.Controls.First().Name);
             m_wrapper.ReportSendToFront();
             Assert.Equal("Caption", Detail.Controls.Last().Name);
-            m_wrapper.PageSetup();
+        }
+
+        [Fact]
+        public void PageSetup_PutsTheDialogsValuesIntoTheLayoutOnOkOnly()
+        {
+            m_wrapper.GetNewReport(out object report);
+            PageSetup(settings => { settings.Orientation = PageOrientation.Landscape; settings.LeftMargin = 1f; }, true);
+            string xml = ((IARSectionReport)report).GetReportXML();
+            Assert.Contains("Orientation=\"Landscape\"", xml);
+            Assert.Contains("LeftMargin=\"1440\"", xml);
+
+            PageSetup(settings => settings.Orientation = PageOrientation.Portrait, false);
+            Assert.Equal(xml, ((IARSectionReport)report).GetReportXML());
+            m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditUndo);
+            Assert.DoesNotContain("Landscape", ((IARSectionReport)report).GetReportXML());
+        }
+
+        /// <summary>Opens the dialog, and from a timer changes its settings and presses OK or Cancel.</summary>
+        private void PageSetup(Action<PageSettings> choose, bool bOk)
+        {
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    timer.Stop();
+                    Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Page Setup");
+                    choose((PageSettings)dialog.Controls.OfType<PropertyGrid>().Single().SelectedObject);
+                    ((Button)(bOk ? dialog.AcceptButton : dialog.CancelButton)).PerformClick();
+                };
+                timer.Start();
+                m_wrapper.PageSetup();
+            }
         }
 
         [Fact]

@@ -164,6 +164,7 @@ namespace GrapeCity.ActiveReports.Design
                 case DesignerAction.EditRedo: Restore(UndoManager.RedoSteps, UndoManager.UndoSteps); break;
                 case DesignerAction.SendToBack: Reorder(target as ARControl, true); break;
                 case DesignerAction.BringToFront: Reorder(target as ARControl, false); break;
+                case DesignerAction.PageSetup: PageSetup(); break;
             }
         }
 
@@ -357,6 +358,27 @@ namespace GrapeCity.ActiveReports.Design
             section.Controls.Remove(control);
             if (bToBack) section.Controls.Insert(0, control);
             else section.Controls.Add(control);
+            OnReportChanged();
+        }
+
+        /// <summary>A modal dialog over a copy of the report's page settings; OK puts them in as one undo step.</summary>
+        private void PageSetup()
+        {
+            PageSettings settings = m_report.PageSettings.Clone();
+            using (var dialog = new Form { Text = "Page Setup", Size = new Size(360, 320), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false })
+            {
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+                buttons.Controls.AddRange(new Control[] { cancel, ok });
+                dialog.Controls.Add(new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = settings });
+                dialog.Controls.Add(buttons);
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                if (dialog.ShowDialog(FindForm()) != DialogResult.OK) return;
+            }
+            TakeSnapshot();
+            m_report.PageSettings = settings;
             OnReportChanged();
         }
 

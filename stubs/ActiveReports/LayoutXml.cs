@@ -12,7 +12,8 @@ namespace GrapeCity.ActiveReports
 {
     /// <summary>
     /// Sections and controls are elements whose Type attribute names the class; every public
-    /// settable property of plain type that differs from the class default is an attribute.
+    /// settable property of plain type that differs from the class default is an attribute, as
+    /// are the page settings of the PageSettings element.
     /// Inches are kept as twips, colours as OLE colours.
     /// </summary>
     internal static class LayoutXml
@@ -28,6 +29,8 @@ namespace GrapeCity.ActiveReports
             sections.ForEach(report.Sections.Add);
             // XML reading turns CRLF into LF; scripts keep their Windows line ends.
             report.Script = ((string)root.Element("Script") ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n");
+            report.PageSettings = new PageSettings();
+            ReadProperties(root.Element("PageSettings") ?? new XElement("PageSettings"), report.PageSettings);
             report.Layout = root;
         }
 
@@ -36,6 +39,9 @@ namespace GrapeCity.ActiveReports
             var root = new XElement(report.Layout ?? new XElement("ActiveReportsLayout"));
             Replace(root, new XElement("Sections", report.Sections.Select(WriteSection)));
             Replace(root, new XElement("Script", new XCData(report.Script ?? "")));
+            XElement pageSettings = root.Element("PageSettings") ?? new XElement("PageSettings");
+            WriteProperties(pageSettings, report.PageSettings);
+            if (pageSettings.Parent == null && pageSettings.HasAttributes) root.Add(pageSettings);
             new XDocument(root).Save(writer);
         }
 
@@ -107,8 +113,8 @@ namespace GrapeCity.ActiveReports
             foreach (PropertyInfo property in PlainProperties(target.GetType()))
             {
                 object value = property.GetValue(target);
-                if (value == null || (defaults != null && Equals(value, property.GetValue(defaults)))) continue;
-                element.SetAttributeValue(property.Name, ToText(value));
+                bool bDefault = value == null || (defaults != null && Equals(value, property.GetValue(defaults)));
+                element.SetAttributeValue(property.Name, bDefault ? null : ToText(value));
             }
         }
 

@@ -24,6 +24,7 @@ namespace GrapeCity.ActiveReports
         public object UserData { get; set; }
         public object DataSource { get; set; }
         public CompatibilityModes CompatibilityMode { get; set; }
+        public PageSettings PageSettings { get; set; } = new PageSettings();
         /// <summary>Built by Run; null before the first run.</summary>
         public SectionDocument Document { get; private set; }
 

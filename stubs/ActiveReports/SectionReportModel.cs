@@ -10,6 +10,20 @@ namespace GrapeCity.ActiveReports.SectionReportModel
 
     public enum ShapeType { Rectangle, Ellipse, RoundRect }
 
+    public enum PageOrientation { Portrait, Landscape }
+
+    /// <summary>Margins are inches.</summary>
+    public class PageSettings
+    {
+        public PageOrientation Orientation { get; set; }
+        public float LeftMargin { get; set; } = 0.5f;
+        public float RightMargin { get; set; } = 0.5f;
+        public float TopMargin { get; set; } = 0.5f;
+        public float BottomMargin { get; set; } = 0.5f;
+
+        internal PageSettings Clone() => (PageSettings)MemberwiseClone();
+    }
+
     public class SectionCollection : Collection<Section> { }
 
     /// <summary>Ordered: the first control lies at the back.</summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using GrapeCity.ActiveReports.Document;
+using GrapeCity.ActiveReports.SectionReportModel;
 using GrapeCity.Viewer.Common.Model;
 
 namespace GrapeCity.Viewer.Common.Model
@@ -13,7 +14,7 @@ namespace GrapeCity.Viewer.Common.Model
 
 namespace GrapeCity.ActiveReports.Viewer.Win
 {
-    /// <summary>Paints each page as a white sheet holding its lines and pictures, at Zoom.</summary>
+    /// <summary>Paints each page as a white sheet of the report's orientation holding its lines and pictures from its margins, at Zoom.</summary>
     public class Viewer : Control
     {
         private const float PixelsPerInch = 96f;
@@ -21,6 +22,7 @@ namespace GrapeCity.ActiveReports.Viewer.Win
         private readonly ListBox m_pageList = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         private readonly Panel m_pageArea = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.DarkGray };
         private SectionDocument m_document;
+        private PageSettings m_pageSettings = new PageSettings();
         private ViewType m_viewType;
         private int m_nCols = 1;
         private int m_nRows = 1;
@@ -50,13 +52,16 @@ namespace GrapeCity.ActiveReports.Viewer.Win
         {
             report.Run();
             m_document = report.Document;
+            m_pageSettings = report.PageSettings;
             m_pageList.Items.Clear();
             m_pageList.Items.AddRange(m_document.Pages.Select((p, i) => (object)("Page " + (i + 1))).ToArray());
             if (m_pageList.Items.Count > 0) m_pageList.SelectedIndex = 0;
             UpdatePages();
         }
 
-        private Size SheetSize => new Size((int)(8.5f * PixelsPerInch * m_zoom), (int)(11f * PixelsPerInch * m_zoom));
+        private Size SheetSize => m_pageSettings.Orientation == PageOrientation.Landscape
+            ? new Size((int)(11f * PixelsPerInch * m_zoom), (int)(8.5f * PixelsPerInch * m_zoom))
+            : new Size((int)(8.5f * PixelsPerInch * m_zoom), (int)(11f * PixelsPerInch * m_zoom));
 
         /// <summary>The first page shown and the columns and rows of the grid the shown pages fill.</summary>
         private void Arrange(out int first, out int cols, out int rows)
@@ -91,11 +96,11 @@ namespace GrapeCity.ActiveReports.Viewer.Win
                     e.Graphics.DrawRectangle(Pens.Black, new Rectangle(origin, sheet));
                     for (int line = 0; line < page.Lines.Count; line++)
                     {
-                        e.Graphics.DrawString(string.Join("   ", page.Lines[line]), font, Brushes.Black, origin.X + 0.5f * inch, origin.Y + (0.5f + 0.2f * line) * inch);
+                        e.Graphics.DrawString(string.Join("   ", page.Lines[line]), font, Brushes.Black, origin.X + m_pageSettings.LeftMargin * inch, origin.Y + (m_pageSettings.TopMargin + 0.2f * line) * inch);
                     }
                     foreach (var picture in page.Pictures)
                     {
-                        e.Graphics.DrawImage(picture.Bitmap, origin.X + (0.5f + picture.Left) * inch, origin.Y + (0.5f + 0.2f * picture.Line) * inch,
+                        e.Graphics.DrawImage(picture.Bitmap, origin.X + (m_pageSettings.LeftMargin + picture.Left) * inch, origin.Y + (m_pageSettings.TopMargin + 0.2f * picture.Line) * inch,
                             picture.Bitmap.Width * m_zoom, picture.Bitmap.Height * m_zoom);
                     }
                 }
