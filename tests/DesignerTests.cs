@@ -302,9 +302,21 @@ namespace ReportsWrapper.Tests
             m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditPaste);
             Assert.Equal(new[] { "Chart1", "Pasted" }, Detail.Controls.Select(c => c.Name));
             m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditCut);
+            Assert.Equal(new[] { "Chart1" }, Detail.Controls.Select(c => c.Name));
+
+            // A cookie set as a signed number is read; a report without one keeps the last cookie.
+            Report.UserData = 6;
+            Designer.LayoutClick(new Point(10, 30));
+            m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditCopy);
+            Report.UserData = null;
+            m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditCopy);
+            m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditPaste);
+            // A section first in the selection: the pasted chart is deleted all the same.
+            Designer.Selection.Insert(0, Detail);
+            m_wrapper.ExecuteEditorAction(SectionReportDesignerAction.EditDelete);
 
             Assert.Equal(new[] { "Chart1" }, Detail.Controls.Select(c => c.Name));
-            Assert.Equal(new[] { "create 5 Chart1", "delete Pasted" }, m_listener.Calls.Where(c => c.StartsWith("create") || c.StartsWith("delete")));
+            Assert.Equal(new[] { "create 5 Chart1", "delete Pasted", "create 6 Chart1" }, m_listener.Calls.Where(c => c.StartsWith("create") || c.StartsWith("delete")));
         }
 
         [Fact]
@@ -326,14 +338,14 @@ namespace ReportsWrapper.Tests
         }
 
         [Fact]
-        public void SetReport_LoadsTheLayoutClearsUndoAndOnlyLogsABadLayout()
+        public void SetReport_LoadsTheLayoutClearsUndoAndLogsAndRethrowsABadLayout()
         {
             m_wrapper.AddE3Chart(new object(), "Chart1");
             m_wrapper.SetReport(Layout);
             Assert.Equal(4, Detail.Controls.Count);
             Assert.False(Designer.QueryActionEnabled(DesignerAction.EditUndo));
 
-            m_wrapper.SetReport("<ActiveReportsLayout>");
+            Assert.Throws<System.Xml.XmlException>(() => m_wrapper.SetReport("<ActiveReportsLayout>"));
             Assert.Single(m_log.Messages);
             Assert.Equal(4, Detail.Controls.Count);
 

@@ -161,6 +161,11 @@ namespace ReportsWrapper.Tests
             Assert.Equal("ServerObject Data1", application.GetServerObject("Data1"));
             Assert.Equal("ScreenObject Screen1 ", application.GetScreenObject("Screen1"));
             Assert.Equal("ViewerObject Viewer", application.GetViewerObject("Viewer"));
+            // A host's script may set the cookie as a signed number.
+            report.GetReport().UserData = 9;
+            application = new E3ApplicationLink();
+            application.LinkWithApplication(report.GetReport());
+            Assert.Equal("ReportItem 9 Tags.Total", application.GetReportItem("Tags.Total"));
             report.CloseReport();
         }
 

@@ -93,9 +93,9 @@ namespace ReportsWrapper
                 }
                 else if (report.UserData != null && report.UserData.GetType().IsPrimitive)
                 {
-                    // Unboxing succeeds only when UserData is a boxed uint; any other primitive
-                    // throws InvalidCastException.
-                    this.m_uiReportCookie = (uint)report.UserData;
+                    // Any primitive number is taken; a negative one keeps its bits, as the host's
+                    // unsigned cookie passed as a signed number.
+                    this.m_uiReportCookie = unchecked((uint)Convert.ToInt64(report.UserData));
                 }
             }
         }

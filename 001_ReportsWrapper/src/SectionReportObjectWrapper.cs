@@ -54,7 +54,7 @@ namespace ReportsWrapper
 		/// directory. Any other name returns null so that other resolve handlers or the default
 		/// probing can still act.
 		/// </summary>
-		private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+		private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			Assembly assembly;
 			if (st_assemblies.Any(p => args.Name.Contains(p)))
@@ -88,8 +88,9 @@ namespace ReportsWrapper
 		{
 			// The handler has to be attached before the SectionReport is constructed, because
 			// creating it is what first pulls in the report engine assemblies that may live in the
-			// subfolder. The handler is never detached, so every wrapper instance adds another
-			// subscription.
+			// subfolder. The handler is static and removed before it is added, so the app domain
+			// holds it once and keeps no wrapper alive.
+			AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
 			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
 
 			this.m_Report = new SectionReport();
@@ -300,7 +301,7 @@ namespace ReportsWrapper
 			switch (sOleDBType)
 			{
 				case 11: column.DataType = typeof(Boolean); break;
-				case 16:
+				case 16: column.DataType = typeof(SByte); break;
 				case 17: column.DataType = typeof(Byte); break;
 				case 7:
 				case 64:

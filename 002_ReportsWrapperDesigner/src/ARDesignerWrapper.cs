@@ -563,8 +563,8 @@ namespace ReportsWrapperDesigner
                 {
                     using (var xmlReader = XmlReader.Create(textReader))
                     {
-                        // Unlike the other members, a failure here is only logged and not
-                        // rethrown, so the host gets no error from SetReport.
+                        // As in the other members, a failure here is logged and rethrown, so the
+                        // host knows that the report did not load.
                         m_integration.m_Designer.LoadReport(xmlReader, DesignerReportType.Section);
                         m_objectWrapper.Report = (SectionReport)m_integration.m_Designer.Report;
                     }
@@ -576,6 +576,7 @@ namespace ReportsWrapperDesigner
             catch (System.Exception e)
             {
                 this.UnhandledException(e);
+                throw e;
             }
         }
 

@@ -127,11 +127,11 @@ namespace ReportsWrapperDesigner
             }
             else if (e.Type == LayoutChangeType.Delete)
             {
-                // Only the first selected control is checked, and only if its name matches the
-                // deleted one, so deleting several charts at once notifies just one.
+                // Only the first selected item is checked, and only if it is a control whose name
+                // matches the deleted one, so deleting several charts at once notifies just one.
                 if (m_Designer.Selection.Count > 0)
                 {
-                    ARControl objToDelete = (ARControl)m_Designer.Selection[0];                    
+                    ARControl objToDelete = m_Designer.Selection[0] as ARControl;                    
                     if (objToDelete is CustomControl)
                     {
                         if (objToDelete.Name == e.Name)
@@ -186,11 +186,10 @@ namespace ReportsWrapperDesigner
                 {
                     uint.TryParse(((SectionReport)m_Designer.Report).UserData as string, out st_uintLastCopiedChartReportCookie);
                 }
-                else if (((SectionReport)m_Designer.Report).UserData.GetType().IsPrimitive) // IsValueType won't work here as UserData will be a boxed value type
+                else if (((SectionReport)m_Designer.Report).UserData != null && ((SectionReport)m_Designer.Report).UserData.GetType().IsPrimitive) // IsValueType won't work here as UserData will be a boxed value type
                 {
-                    // UserData is cast straight to uint, so any primitive other than a boxed uint
-                    // (an int, say) throws InvalidCastException here.
-                    st_uintLastCopiedChartReportCookie = (uint)((SectionReport)m_Designer.Report).UserData;						
+                    // Any primitive number is taken, as in E3ApplicationLink.LinkWithApplication.
+                    st_uintLastCopiedChartReportCookie = unchecked((uint)Convert.ToInt64(((SectionReport)m_Designer.Report).UserData));						
                 }
             }
 			st_strLastCopiedChart = strName;
