@@ -560,22 +560,22 @@ namespace ReportsWrapperDesigner
         /// </summary>
         private Color ColorFromUInt(object vtProp, byte alpha)
         {
-            uint one = 0;
+            uint abgr = 0;
 
             if (vtProp is int valueInt)
             {
-                one = (uint)valueInt;
+                abgr = (uint)valueInt;
             }
             else if (vtProp is uint valueUInt)
             {
-                one = (uint)valueUInt;
+                abgr = valueUInt;
             }
             else
             {
                 return Color.Black;
             }
 
-            return Color.FromArgb(alpha, (int)(one & 0xFF), (int)((one >> 8) & 0xFF), (int)((one >> 16) & 0xFF));
+            return Color.FromArgb(alpha, (int)(abgr & 0xFF), (int)((abgr >> 8) & 0xFF), (int)((abgr >> 16) & 0xFF));
         }
 
         /// <summary>
@@ -1032,19 +1032,19 @@ namespace ReportsWrapperDesigner
         /// </summary>
         private uint ToABGR(Color color)
         {
-            uint one = (uint)color.A;
-            uint two = (uint)color.R;
-            uint three = (uint)color.G;
-            uint four = (uint)color.B;
+            uint alpha = color.A;
+            uint red = color.R;
+            uint green = color.G;
+            uint blue = color.B;
 
-            uint a = 0;
+            uint abgr = 0;
 
-            a |= two;
-            a |= three << 8;
-            a |= four << 16;
-            a |= one << 24;
+            abgr |= red;
+            abgr |= green << 8;
+            abgr |= blue << 16;
+            abgr |= alpha << 24;
 
-            return a;
+            return abgr;
         }
 
         /// <summary>
