@@ -180,16 +180,16 @@ namespace ReportsWrapperDesigner
         /// </summary>
         public void SetCopiedChart(string strName)
         {
-            if (m_Designer.Report is SectionReport)
+            if (m_Designer.Report is SectionReport report)
             {
-                if (((SectionReport)m_Designer.Report).UserData is string)
+                if (report.UserData is string)
                 {
-                    uint.TryParse(((SectionReport)m_Designer.Report).UserData as string, out st_uintLastCopiedChartReportCookie);
+                    uint.TryParse(report.UserData as string, out st_uintLastCopiedChartReportCookie);
                 }
-                else if (((SectionReport)m_Designer.Report).UserData != null && ((SectionReport)m_Designer.Report).UserData.GetType().IsPrimitive) // IsValueType won't work here as UserData will be a boxed value type
+                else if (report.UserData != null && report.UserData.GetType().IsPrimitive) // IsValueType won't work here as UserData will be a boxed value type
                 {
                     // Any primitive number is taken, as in E3ApplicationLink.LinkWithApplication.
-                    st_uintLastCopiedChartReportCookie = unchecked((uint)Convert.ToInt64(((SectionReport)m_Designer.Report).UserData));						
+                    st_uintLastCopiedChartReportCookie = unchecked((uint)Convert.ToInt64(report.UserData));
                 }
             }
 			st_strLastCopiedChart = strName;

@@ -169,7 +169,7 @@ namespace ReportsWrapperDesigner
             }
             else
             {
-                m_evHandler.m_eNextShape = SectionReportMouseMode.Select; ;
+                m_evHandler.m_eNextShape = SectionReportMouseMode.Select;
             }
 
             // Select releases the current tool instead of selecting one.
@@ -359,7 +359,7 @@ namespace ReportsWrapperDesigner
                 if (objFont is GrapeCity.ActiveReports.Document.Drawing.Font)
                 {
                     GrapeCity.ActiveReports.Document.Drawing.Font font = (GrapeCity.ActiveReports.Document.Drawing.Font)objFont;
-                    reportFont.SetFont( font.Size, font.Bold, (short)1, font.Italic, font.Name, font.Strikeout, font.Underline, (short)1);
+                    reportFont.SetFont( font.Size, font.Bold, 1, font.Italic, font.Name, font.Strikeout, font.Underline, 1);
                 }
             }
         }
@@ -683,7 +683,7 @@ namespace ReportsWrapperDesigner
                     theStyle = theStyle | GrapeCity.ActiveReports.Document.Drawing.FontStyle.Strikeout;
                 }
 
-                GrapeCity.ActiveReports.Document.Drawing.Font reportFont = new GrapeCity.ActiveReports.Document.Drawing.Font(pFont.Name(), (float)pFont.Size(), theStyle, GrapeCity.ActiveReports.Document.Drawing.GraphicsUnit.Point, 1);
+                GrapeCity.ActiveReports.Document.Drawing.Font reportFont = new GrapeCity.ActiveReports.Document.Drawing.Font(pFont.Name(), pFont.Size(), theStyle, GrapeCity.ActiveReports.Document.Drawing.GraphicsUnit.Point, 1);
 
                 // No refresh here: SetSelectedObjectProperty refreshes after this returns.
                 SetSimpleObjectProp(objTarget, propInfo, reportFont, false);
@@ -695,7 +695,7 @@ namespace ReportsWrapperDesigner
                 // 1.
                 if (vtProp is float valueFloat)
                 {
-                    float calcValue = SectionReport.CmToInch((float)valueFloat);
+                    float calcValue = SectionReport.CmToInch(valueFloat);
 
                     SetSimpleObjectProp(objTarget, propInfo, calcValue);
                     return true;
@@ -945,7 +945,7 @@ namespace ReportsWrapperDesigner
 
                 if (selection[0] is CustomControl && (selection[0] as CustomControl).Control is E3ChartWrapper)
                 {
-                    m_evHandler.SetCopiedChart(((ARControl)((CustomControl)selection[0])).Name);
+                    m_evHandler.SetCopiedChart(((CustomControl)selection[0]).Name);
                 }
             }
 
