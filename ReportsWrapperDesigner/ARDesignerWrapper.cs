@@ -77,8 +77,7 @@ namespace ReportsWrapperDesigner
         {
             // The toolbox is attached before the designer is added to Controls, so it is in place
             // when the designer first appears.
-            Toolbox tb = new Toolbox();
-            m_integration.m_Designer.Toolbox = tb;
+            m_integration.m_Designer.Toolbox = new Toolbox();
             this.Controls.Add(m_integration.m_Designer);
             m_logWrapper = ecoLogWrapper;
         }
@@ -217,7 +216,7 @@ namespace ReportsWrapperDesigner
         {
             try
             {
-                m_integration.GetSelectedObjectProperty(out strProps, out values, out types);
+                m_integration.GetSelectedObjectProperties(out strProps, out values, out types);
             }
             catch (Exception e)
             {
@@ -580,9 +579,9 @@ namespace ReportsWrapperDesigner
             }
         }
 
-        public void NewReport(ActiveReportsTypes types)
+        public void NewReport(ActiveReportsTypes type)
         {
-            switch (types)
+            switch (type)
             {
                 // Only Section creates a report. Any other value leaves the current report
                 // and the wrapper unchanged.

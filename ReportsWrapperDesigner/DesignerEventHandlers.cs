@@ -106,15 +106,15 @@ namespace ReportsWrapperDesigner
                         try
                         {
                             object chartObj;
-                            string n;
+                            string strChartName;
                             // Rebuilds the chart from the last copied name and its source report
                             // cookie; both may still be unset if nothing was copied.
-                            m_listener.CreateE3ChartFromClipboard(st_uintLastCopiedChartReportCookie, st_strLastCopiedChart, out n, out chartObj);
+                            m_listener.CreateE3ChartFromClipboard(st_uintLastCopiedChartReportCookie, st_strLastCopiedChart, out strChartName, out chartObj);
                             // A null chart leaves the pasted control with its default name and no
                             // chart attached.
                             if (chartObj != null)
                             {
-                                objCtrl.Name = n;
+                                objCtrl.Name = strChartName;
                                 ((E3ChartWrapper)objCtrl.Control).SetChartUnknown(chartObj);                            
                             }
                         }
@@ -136,13 +136,13 @@ namespace ReportsWrapperDesigner
                     {
                         if (objToDelete.Name == e.Name)
                         { 
-                            object controlInfo = ((CustomControl)objToDelete).Control;
-                            if (controlInfo is E3ChartWrapper)
+                            object hostedControl = ((CustomControl)objToDelete).Control;
+                            if (hostedControl is E3ChartWrapper)
                             {
                                 // The listener drops the chart before the wrapper lets go of its
                                 // references.
                                 m_listener.DeleteChart(objToDelete.Name);
-                                ((E3ChartWrapper)controlInfo).ReleaseRefs();
+                                ((E3ChartWrapper)hostedControl).ReleaseRefs();
                             }                                                        
                         }
                     }

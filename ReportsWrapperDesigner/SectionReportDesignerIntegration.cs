@@ -34,7 +34,7 @@ namespace ReportsWrapperDesigner
         /// must not change after the first lookup. When no item matches, nothing is selected and
         /// nothing is cached.
         /// </summary>
-        private  void SetMode(in string strMode)
+        private void SetMode(string strMode)
         {
             int nIndex = 0;
 
@@ -107,8 +107,8 @@ namespace ReportsWrapperDesigner
 
                                 // The wrapped chart instance exists only after the control is
                                 // created, so the chart object is handed to it after the Add.
-                                E3ChartWrapper copiedChart = customControl.Control as E3ChartWrapper;
-                                copiedChart.SetChartUnknown(chartUnknown);
+                                E3ChartWrapper chartWrapper = customControl.Control as E3ChartWrapper;
+                                chartWrapper.SetChartUnknown(chartUnknown);
 
                                 changeService.OnComponentChanged(section, propDesc, null, null);
                                 transaction.Commit();
@@ -181,7 +181,7 @@ namespace ReportsWrapperDesigner
             {
                 // A mode with no entry in the map throws KeyNotFoundException.
                 string strMode = m_dicMouseModeToToolboxClass[mode];
-                SetMode(in strMode);
+                SetMode(strMode);
             }
         }
 
@@ -274,7 +274,7 @@ namespace ReportsWrapperDesigner
         /// caller the value is not reported. This happens for CurrentLocation, for non-primitive
         /// non-enum values, for null values of non-string type, and when the getter throws.
         /// </summary>
-        private void GetSimpleProp(in object selObj, in PropertyInfo propInfo, out object propValue, out string propName)
+        private void GetSimpleProp(object selObj, PropertyInfo propInfo, out object propValue, out string propName)
         {
             if (propInfo.Name == "CurrentLocation")
             {
@@ -347,7 +347,7 @@ namespace ReportsWrapperDesigner
         /// Fills reportFont only when propType is Font and the value is a report Font. Otherwise it
         /// returns an empty ReportObjectFont, or null when the type does not match.
         /// </summary>
-        private void GetFontProp(in object selObj, in PropertyInfo propInfo, in ReportsPropertyType propType, out IARFont reportFont)
+        private void GetFontProp(object selObj, PropertyInfo propInfo, ReportsPropertyType propType, out IARFont reportFont)
         {
             reportFont = null;
 
@@ -367,7 +367,7 @@ namespace ReportsWrapperDesigner
         /// <summary>
         /// Reads properties that need conversion, as classified by GetComplexPropType.
         /// </summary>
-        private void GetComplexProp(in object selObj, in PropertyInfo propInfo, in ReportsPropertyType propType, out object propValue, out string propName)
+        private void GetComplexProp(object selObj, PropertyInfo propInfo, ReportsPropertyType propType, out object propValue, out string propName)
         {
             if (propType == ReportsPropertyType.Image)
             {
@@ -446,7 +446,7 @@ namespace ReportsWrapperDesigner
         /// ReportsPropertyType as an int, and an empty name marks a value that is not reported. All
         /// three are null when nothing is selected.
         /// </summary>
-        public void GetSelectedObjectProperty(out string[] strProps, out object[] values, out int[] types)
+        public void GetSelectedObjectProperties(out string[] strProps, out object[] values, out int[] types)
         {
             Selection selection = m_Designer.Selection;
 
@@ -471,13 +471,11 @@ namespace ReportsWrapperDesigner
 
                 if (propType == ReportsPropertyType.Simple)
                 {
-                    object selItem = selection[0];
-                    GetSimpleProp(in selItem, in propInfo, out values[i], out strProps[i]);
+                    GetSimpleProp(selection[0], propInfo, out values[i], out strProps[i]);
                 }
                 else
                 {
-                    object selItem = selection[0];
-                    GetComplexProp(in selItem, in propInfo, in propType, out values[i], out strProps[i]);
+                    GetComplexProp(selection[0], propInfo, propType, out values[i], out strProps[i]);
                 }
             }
         }
@@ -501,8 +499,7 @@ namespace ReportsWrapperDesigner
 
                 if (propType == ReportsPropertyType.Font)
                 {
-                    object selItem = selection[0];
-                    GetFontProp(in selItem, in propInfo, in propType, out font);
+                    GetFontProp(selection[0], propInfo, propType, out font);
                 }
             }
         }
