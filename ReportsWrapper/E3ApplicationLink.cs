@@ -76,7 +76,7 @@ namespace ReportsWrapper
                     // BeforePrint/AfterPrint pair per section even with several such controls.
                     foreach (object control in section.Controls)
                     {
-                        if (((GrapeCity.ActiveReports.SectionReportModel.ARControl)control) is GrapeCity.ActiveReports.SectionReportModel.CustomControl)
+                        if (control is GrapeCity.ActiveReports.SectionReportModel.CustomControl)
                         {
                             section.BeforePrint += new EventHandler(this.Sec_BeforePrint);
                             section.AfterPrint += new EventHandler(this.Sec_AfterPrint);

@@ -55,8 +55,7 @@ namespace ReportsWrapper
             Type typeDrawer = Type.GetTypeFromCLSID(new Guid("359E6F05-83DC-4E4D-A330-F03C755F8A0C"));
             // m_chartUnknown wins when both are set. parms[5] still reports true whenever a
             // runtime object exists.
-            object chartUnknownRelay = m_chartUnknown != null ? m_chartUnknown :
-                (m_chartUnknownRuntime != null ? m_chartUnknownRuntime : null);
+            object chartUnknownRelay = m_chartUnknown ?? m_chartUnknownRuntime;
             if (chartUnknownRelay != null)
             {
                 object[] parms = new object[6];

@@ -30,13 +30,13 @@ namespace ReportsWrapper
             }
         }
 
-        public static void SetIE3Link(IE3Link IE3Link)
+        public static void SetIE3Link(IE3Link ie3Link)
         {
             // The first link set is kept while reports remain open; later arguments only raise the
             // count.
             if (st_IE3Link == null)
             {
-                st_IE3Link = IE3Link;
+                st_IE3Link = ie3Link;
             }
             st_nReports++;
         }

@@ -72,8 +72,8 @@ namespace ReportsWrapper
                 m_Viewer.ViewType = (GrapeCity.Viewer.Common.Model.ViewType)previewTypeConfig.PreviewViewType();
                 if (m_Viewer.ViewType == GrapeCity.Viewer.Common.Model.ViewType.MultiplePage)
                 {
-                    m_Viewer.MultiplePageCols = (int)previewTypeConfig.MultipageCols();
-                    m_Viewer.MultiplePageRows = (int)previewTypeConfig.MultipageRows();
+                    m_Viewer.MultiplePageCols = previewTypeConfig.MultipageCols();
+                    m_Viewer.MultiplePageRows = previewTypeConfig.MultipageRows();
                     // Zoom is applied only when one page is shown. A 2x2 grid keeps the viewer's
                     // zoom, while 1x1 or another view type uses ZoomLevel.
                     if (m_Viewer.MultiplePageCols == 1 && m_Viewer.MultiplePageRows == 1)
@@ -87,8 +87,8 @@ namespace ReportsWrapper
 
             // Only SectionReportObjectWrapper supplies a document. A null report or any other
             // IARSectionReport leaves the viewer blank.
-            if (report is SectionReportObjectWrapper)
-                m_Viewer.LoadDocument((report as SectionReportObjectWrapper).GetReport());
+            if (report is SectionReportObjectWrapper wrapper)
+                m_Viewer.LoadDocument(wrapper.GetReport());
 
             // The viewer is added after configuration. As a child control, it is disposed by
             // base.Dispose.

@@ -364,8 +364,7 @@ namespace ReportsWrapper
 
 		public void SaveToRPXFile(string strFileName)
 		{
-			string strXml = null;
-			GetOrSaveReport(strFileName, out strXml);
+			GetOrSaveReport(strFileName, out _);
 		}
 
 		private bool WantToOverrideScript(string strScript)
@@ -572,11 +571,11 @@ namespace ReportsWrapper
 										//Convert long to PdfPermissions type
 										if (permissions != null && permissions.GetType().IsPrimitive)
 										{
-											Type type1 = pdfExport.Security.Permissions.GetType();
+											Type permissionsType = pdfExport.Security.Permissions.GetType();
 											// The permissions come in as a COM integer and are
 											// converted to the enum by numeric value, so the
 											// host's bit values must match PdfPermissions.
-											pdfExport.Security.Permissions =(GrapeCity.ActiveReports.Export.Pdf.Section.PdfPermissions)Enum.ToObject(type1, permissions);
+											pdfExport.Security.Permissions =(GrapeCity.ActiveReports.Export.Pdf.Section.PdfPermissions)Enum.ToObject(permissionsType, permissions);
 										}
 									}
 								}
@@ -601,8 +600,8 @@ namespace ReportsWrapper
 								}
 								if (multipage != null && multipage is bool) htmlExport.MultiPage = (bool)multipage;
 
-								object removeVertialSpace = filterType.InvokeMember("TrimVerticalSpace", BindingFlags.NonPublic | BindingFlags.GetProperty, null, exportFilter, null);
-								if (removeVertialSpace != null && removeVertialSpace is bool) htmlExport.RemoveVerticalSpace = (bool)removeVertialSpace;
+								object removeVerticalSpace = filterType.InvokeMember("TrimVerticalSpace", BindingFlags.NonPublic | BindingFlags.GetProperty, null, exportFilter, null);
+								if (removeVerticalSpace != null && removeVerticalSpace is bool) htmlExport.RemoveVerticalSpace = (bool)removeVerticalSpace;
 							}
 						}
 					}
@@ -615,16 +614,16 @@ namespace ReportsWrapper
 							Type filterType = Type.GetTypeFromCLSID(new Guid(strExportFilterExcelCLSID));
 							if (filterType != null)
 							{
-								object passIList = filterType.InvokeMember("Password", BindingFlags.NonPublic | BindingFlags.GetProperty, null, exportFilter, null);
+								object passRead = filterType.InvokeMember("Password", BindingFlags.NonPublic | BindingFlags.GetProperty, null, exportFilter, null);
 								object passWrite = filterType.InvokeMember("WritePassword", BindingFlags.NonPublic | BindingFlags.GetProperty, null, exportFilter, null);
 								// The read password is applied only when a write password is also
 								// given.
 								if (passWrite != null && passWrite is string && ((string)passWrite).Length > 0)
 								{
 									xlsExport.Security.WritePassword = (string)passWrite;
-									if (passIList != null && passIList is string && ((string)passIList).Length > 0)
+									if (passRead != null && passRead is string && ((string)passRead).Length > 0)
 									{
-										xlsExport.Security.Password = (string)passIList;
+										xlsExport.Security.Password = (string)passRead;
 									}
 								}
 
@@ -802,9 +801,8 @@ namespace ReportsWrapper
 				if (htmlExport == null)
                 { 
                     // The file is created or overwritten before any content is written, so a
-                    // failure during export can leave a partial file. Combining a single path
-                    // returns that path unchanged.
-                    using (System.IO.FileStream stream = new System.IO.FileStream(System.IO.Path.Combine(new string[] { strActualFileName }), System.IO.FileMode.Create))
+                    // failure during export can leave a partial file.
+                    using (System.IO.FileStream stream = new System.IO.FileStream(strActualFileName, System.IO.FileMode.Create))
                     {
                         docExport.Export(this.m_Report.Document, stream);
                     }
