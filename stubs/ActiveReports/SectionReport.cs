@@ -108,7 +108,7 @@ namespace GrapeCity.ActiveReports
                 if (text != null) values.Add(text);
                 if (control is CustomControl custom)
                 {
-                    var size = new Size(Math.Max(1, (int)(control.Width * 96)), Math.Max(1, (int)(control.Height * 96)));
+                    var size = new Size(Math.Max(1, (int)(control.Width * Design.Designer.PixelsPerInch)), Math.Max(1, (int)(control.Height * Design.Designer.PixelsPerInch)));
                     var bitmap = new Bitmap(size.Width, size.Height);
                     custom.Control.Size = size;
                     custom.Control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, size));
